@@ -24,8 +24,7 @@ namespace SoldaTro
         {
             board = new Bitmap(size.Width, size.Height); // 内存画板，设置大小
             graphics = Graphics.FromImage(board); // 启动画动
-            // The first row's image starts with a gray background; cleanBoard uses white instead.
-            graphics.Clear(Color.Gray); // 背景色
+            graphics.Clear(Color.White); // 背景色
         }
         /// <summary>
         /// 清理画板
