@@ -69,12 +69,13 @@ namespace SoldaTro.Element
             try
             {
                 // When the writer rejects the text, for example an invalid EAN-13 length or check
-                // digit, it falls back to encoding "123" so the label still renders.
+                // digit, it falls back to encoding "123456789012", which every format above
+                // accepts, so the label still renders.
                 return writer.Write(text);
             }
             catch
             {
-                return writer.Write("123");
+                return writer.Write("123456789012");
             }
 
         }
