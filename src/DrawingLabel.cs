@@ -61,7 +61,8 @@ namespace SoldaTro
                     var angle = (int)element["a"];
                     // Element N reads its value from the data column named "N" by its index in the
                     // elements array, so element order must match the data keys.
-                    var value = GetCurrentDataValue(randerProperty.data.Value<JArray>(elementIndex.ToString()), i);
+                    var column = randerProperty.data[elementIndex.ToString()];
+                    var value = GetCurrentDataValue(column as JArray ?? new JArray(column), i);
                     switch (element["type"].ToString())
                     {
                         case "text":

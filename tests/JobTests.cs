@@ -90,12 +90,14 @@ namespace SoldaTro.Tests
                 "{'type':'barcode','l':0,'t':0,'a':0,'w':100,'h':30,'et':'code128'}," +
                 "{'type':'barcode','l':100,'t':0,'a':0,'w':100,'h':30,'et':'code128'}," +
                 "{'type':'text','l':0,'t':40,'a':0,'h':20,'fs':20}," +
-                "{'type':'text','l':0,'t':40,'a':0,'h':20,'fs':20}",
-                "'0':['A1','B2','C3'],'1':['X9'],'2':[]");
+                "{'type':'text','l':0,'t':40,'a':0,'h':20,'fs':20}," +
+                "{'type':'barcode','l':0,'t':60,'a':0,'w':200,'h':30,'et':'code128'}",
+                "'0':['A1','B2','C3'],'1':['X9'],'2':[],'4':'S5'", 200, 90);
             Assert.Equal(3, labels.Count);
             Bitmap last = labels[2];
             Assert.Equal("C3", Decode(last.Clone(new Rectangle(0, 0, 200, 60), last.PixelFormat)).Text);
             Assert.Equal("X9", Decode(last.Clone(new Rectangle(200, 0, 200, 60), last.PixelFormat)).Text);
+            Assert.Equal("S5", Decode(last.Clone(new Rectangle(0, 120, 400, 60), last.PixelFormat)).Text);
             Assert.Equal(0, Dark(last, 0, 70, 400, 50));
         }
 
