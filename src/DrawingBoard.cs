@@ -33,6 +33,7 @@ namespace SoldaTro
         {
             // A new Bitmap replaces the old one rather than clearing it, so a Bitmap already
             // handed out by getBitmap keeps its drawn content.
+            this.graphics.Dispose();
             this.board = new Bitmap(board.Width, board.Height);
             this.graphics = Graphics.FromImage(board);
             graphics.Clear(Color.White);
@@ -75,7 +76,10 @@ namespace SoldaTro
                 default:
                     break;
             }
-            this.drawImage(Barcode.createBarcode(f, text, size), location, size, angle);
+            using (Bitmap barcode = Barcode.createBarcode(f, text, size))
+            {
+                this.drawImage(barcode, location, size, angle);
+            }
         }
 
         /// <summary>

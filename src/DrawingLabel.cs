@@ -86,6 +86,7 @@ namespace SoldaTro
                             // used.
                             var font = new Font(element.ContainsKey("ff") ? element["ff"].ToString() : "宋体", (float)((float)element["fs"] * 0.65), fontStyle);
                             board.drawText(value, position, size, font, angle);
+                            font.Dispose();
                             break;
                         case "line":
                             board.drawLine(position, scale * (int)element["w"], (int)element["s"], angle, DashStyle.Solid);
