@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
 using System.Drawing.Text;
 using SoldaTro.Element;
 
@@ -154,7 +155,7 @@ namespace SoldaTro
         public void exportBitmap()
         {
             TimeSpan span = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0));
-        board.Save(Convert.ToInt64(span.TotalMilliseconds).ToString() + ".bmp");
+        board.Save(Convert.ToInt64(span.TotalMilliseconds).ToString() + ".bmp", ImageFormat.Bmp);
         }
 
         public Bitmap getBitmap()
