@@ -18,7 +18,7 @@ namespace SoldaTro
             // Every position and size from the layout is multiplied by the integer scale "s", so a
             // 50x30 label at scale 4 becomes a 200x120 image.
             int scale = (int)printProperty["s"];
-            RanderProperty randerProperty = new RanderProperty()
+            RenderProperty renderProperty = new RenderProperty()
             {
                 width = scale * (int)printProperty["w"],
                 height = scale * (int)printProperty["h"],
@@ -29,7 +29,7 @@ namespace SoldaTro
             //最大数据
             System.Data.DataTable data = new System.Data.DataTable();
             int maxLength = 0;
-            foreach (JProperty item in randerProperty.data)// 列数据循环
+            foreach (JProperty item in renderProperty.data)// 列数据循环
             {
                 
                 data.Columns.Add(item.Name);  //添加一列
@@ -47,11 +47,11 @@ namespace SoldaTro
             for (int i = 0; i < maxLength; i++) // 行数据循环
             {
                 //初始化画板
-                DrawingBoard board = new DrawingBoard(new Size(randerProperty.width, randerProperty.height));
+                DrawingBoard board = new DrawingBoard(new Size(renderProperty.width, renderProperty.height));
                 Console.WriteLine("初始化完成");
                 int elementIndex = -1;
                 //渲染元素
-                foreach (JObject element in randerProperty.elements)
+                foreach (JObject element in renderProperty.elements)
                 {
                     elementIndex += 1;
                     var position = new Point(
@@ -61,14 +61,14 @@ namespace SoldaTro
                     var angle = (int)element["a"];
                     // Element N reads its value from the data column named "N" by its index in the
                     // elements array, so element order must match the data keys.
-                    var column = randerProperty.data[elementIndex.ToString()];
+                    var column = renderProperty.data[elementIndex.ToString()];
                     var value = GetCurrentDataValue(column as JArray ?? new JArray(column), i);
                     switch (element["type"].ToString())
                     {
                         case "text":
                             //文本渲染
                             var size = new Size(
-                                randerProperty.width - position.X,
+                                renderProperty.width - position.X,
                                 scale * (int)element["h"]
                                 );
                             FontStyle fontStyle = FontStyle.Regular;
@@ -111,7 +111,7 @@ namespace SoldaTro
             return result;
         }
 
-        private class RanderProperty
+        private class RenderProperty
         {
             public int width;
             public int height;
