@@ -14,9 +14,9 @@ namespace SoldaTro
     {
         private Graphics graphics; // 内存画图
         private Bitmap board; // 内存画板
-        private Pen p; // 笔
-        private SolidBrush b; // 实心画笔
-        private TextureBrush tb;
+        private Pen pen; // 笔
+        private SolidBrush brush; // 实心画笔
+        private TextureBrush textureBrush;
         /// <summary>
         /// Each board holds one Bitmap of the given pixel size; every draw call below paints into
         /// it through the shared Graphics.
@@ -46,38 +46,38 @@ namespace SoldaTro
         {
             // Any format string not matched below falls back to QR code, so an unknown or
             // misspelled type still draws something.
-            ZXing.BarcodeFormat f = ZXing.BarcodeFormat.QR_CODE;
+            ZXing.BarcodeFormat barcodeFormat = ZXing.BarcodeFormat.QR_CODE;
             // Matching is case-insensitive, so "EAN13" and "ean13" both select EAN-13.
             switch (format.ToLower())
             {
                 case "ean13":
-                    f = ZXing.BarcodeFormat.EAN_13;
+                    barcodeFormat = ZXing.BarcodeFormat.EAN_13;
                     break;
                 case "code128":
-                    f = ZXing.BarcodeFormat.CODE_128;
+                    barcodeFormat = ZXing.BarcodeFormat.CODE_128;
                     break;
                 case "codabar":
-                    f = ZXing.BarcodeFormat.CODABAR;
+                    barcodeFormat = ZXing.BarcodeFormat.CODABAR;
                     break;
                 case "code39":
-                    f = ZXing.BarcodeFormat.CODE_39;
+                    barcodeFormat = ZXing.BarcodeFormat.CODE_39;
                     break;
                 case "datamatrix":
-                    f = ZXing.BarcodeFormat.DATA_MATRIX;
+                    barcodeFormat = ZXing.BarcodeFormat.DATA_MATRIX;
                     break;
                 case "msi":
-                    f = ZXing.BarcodeFormat.MSI;
+                    barcodeFormat = ZXing.BarcodeFormat.MSI;
                     break;
                 case "pdf417":
-                    f = ZXing.BarcodeFormat.PDF_417;
+                    barcodeFormat = ZXing.BarcodeFormat.PDF_417;
                     break;
                 case "qrcode":
-                    f = ZXing.BarcodeFormat.QR_CODE;
+                    barcodeFormat = ZXing.BarcodeFormat.QR_CODE;
                     break;
                 default:
                     break;
             }
-            using (Bitmap barcode = Barcode.createBarcode(f, text, size))
+            using (Bitmap barcode = Barcode.createBarcode(barcodeFormat, text, size))
             {
                 this.drawImage(barcode, location, size, angle);
             }
@@ -90,8 +90,8 @@ namespace SoldaTro
         {
             // The texture brush tiles the image from the origin of the rotated frame, so the image
             // lines up with the rectangle at (0,0).
-            this.tb = new TextureBrush(img);
-            Rectangle r = new Rectangle(
+            this.textureBrush = new TextureBrush(img);
+            Rectangle rect = new Rectangle(
                 new Point(0, 0),
                 size
                 );
@@ -101,11 +101,11 @@ namespace SoldaTro
             graphics.TranslateTransform((float)(location.X + size.Width / 2), (float)(location.Y + size.Height / 2));
             graphics.RotateTransform(angle);
             graphics.TranslateTransform((float)(-size.Width / 2), (float)(-size.Height / 2));
-            graphics.FillRectangle(this.tb, r);
+            graphics.FillRectangle(this.textureBrush, rect);
             // The transform is reset after every element so rotations never build up from one
             // element to the next.
             graphics.ResetTransform();
-            tb.Dispose();
+            textureBrush.Dispose();
         }
 
         /// <summary>
@@ -113,16 +113,16 @@ namespace SoldaTro
         /// </summary>
         public void drawLine(Point startPoint, float width, int strokeWidth, int angle, DashStyle dashStyle)
         {
-            this.p = new Pen(Color.Black, strokeWidth);
-            p.DashStyle = dashStyle;
+            this.pen = new Pen(Color.Black, strokeWidth);
+            pen.DashStyle = dashStyle;
             // The pivot is at the midpoint of the line, so a rotated line turns about its centre
             // while its start point's Y stays the rotation axis.
             graphics.TranslateTransform((float)startPoint.X + width / 2, (float)startPoint.Y);
             graphics.RotateTransform(angle);
             graphics.TranslateTransform(-width / 2, (float)0);
-            graphics.DrawLine(p, (float)(0), (float)0, width, (float)0);
+            graphics.DrawLine(pen, (float)(0), (float)0, width, (float)0);
             graphics.ResetTransform();
-            p.Dispose();
+            pen.Dispose();
         }
 
         /// <summary>
@@ -134,7 +134,7 @@ namespace SoldaTro
               new Point(0, 0),
               size
               );
-            this.b = new SolidBrush(Color.Black);
+            this.brush = new SolidBrush(Color.Black);
             // The rotation pivot comes from the measured text size, not the layout box, so long
             // text turns about the centre of its own drawn extent.
             SizeF sizeF = graphics.MeasureString(text, font);
@@ -143,9 +143,9 @@ namespace SoldaTro
             graphics.TranslateTransform(-sizeF.Width / 2, -sizeF.Height / 2);
             // Text wraps and clips inside the given box, whose origin is the rotated frame's
             // top-left.
-            graphics.DrawString(text, font, b, rect);
+            graphics.DrawString(text, font, brush, rect);
             graphics.ResetTransform();
-            this.b.Dispose();
+            this.brush.Dispose();
 
         }
 
