@@ -98,9 +98,9 @@ namespace SoldaTro
             // The transform moves the origin to the box centre, rotates about it, then moves back
             // by half the size, so the image turns about its own centre. For a 100x40 box at
             // (10,20) the pivot is (60,40).
-            graphics.TranslateTransform((float)(location.X + size.Width / 2), (float)(location.Y + size.Height / 2));
+            graphics.TranslateTransform(location.X + size.Width / 2, location.Y + size.Height / 2);
             graphics.RotateTransform(angle);
-            graphics.TranslateTransform((float)(-size.Width / 2), (float)(-size.Height / 2));
+            graphics.TranslateTransform(-size.Width / 2, -size.Height / 2);
             graphics.FillRectangle(this.textureBrush, rect);
             // The transform is reset after every element so rotations never build up from one
             // element to the next.
@@ -117,10 +117,10 @@ namespace SoldaTro
             pen.DashStyle = dashStyle;
             // The pivot is at the midpoint of the line, so a rotated line turns about its centre
             // while its start point's Y stays the rotation axis.
-            graphics.TranslateTransform((float)startPoint.X + width / 2, (float)startPoint.Y);
+            graphics.TranslateTransform(startPoint.X + width / 2, startPoint.Y);
             graphics.RotateTransform(angle);
-            graphics.TranslateTransform(-width / 2, (float)0);
-            graphics.DrawLine(pen, (float)(0), (float)0, width, (float)0);
+            graphics.TranslateTransform(-width / 2, 0);
+            graphics.DrawLine(pen, 0f, 0f, width, 0f);
             graphics.ResetTransform();
             pen.Dispose();
         }
@@ -154,8 +154,8 @@ namespace SoldaTro
         /// </summary>
         public void exportBitmap()
         {
-            TimeSpan span = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0));
-        board.Save(Convert.ToInt64(span.TotalMilliseconds).ToString() + ".bmp", ImageFormat.Bmp);
+            TimeSpan span = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0);
+            board.Save(Convert.ToInt64(span.TotalMilliseconds).ToString() + ".bmp", ImageFormat.Bmp);
         }
 
         public Bitmap getBitmap()
