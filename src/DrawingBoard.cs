@@ -46,38 +46,38 @@ namespace SoldaTro
         {
             // Any format string not matched below falls back to QR code, so an unknown or
             // misspelled type still draws something.
-            ZXing.BarcodeFormat barcodeFormat = ZXing.BarcodeFormat.QR_CODE;
+            ZXing.BarcodeFormat f = ZXing.BarcodeFormat.QR_CODE;
             // Matching is case-insensitive, so "EAN13" and "ean13" both select EAN-13.
             switch (format.ToLower())
             {
                 case "ean13":
-                    barcodeFormat = ZXing.BarcodeFormat.EAN_13;
+                    f = ZXing.BarcodeFormat.EAN_13;
                     break;
                 case "code128":
-                    barcodeFormat = ZXing.BarcodeFormat.CODE_128;
+                    f = ZXing.BarcodeFormat.CODE_128;
                     break;
                 case "codabar":
-                    barcodeFormat = ZXing.BarcodeFormat.CODABAR;
+                    f = ZXing.BarcodeFormat.CODABAR;
                     break;
                 case "code39":
-                    barcodeFormat = ZXing.BarcodeFormat.CODE_39;
+                    f = ZXing.BarcodeFormat.CODE_39;
                     break;
                 case "datamatrix":
-                    barcodeFormat = ZXing.BarcodeFormat.DATA_MATRIX;
+                    f = ZXing.BarcodeFormat.DATA_MATRIX;
                     break;
                 case "msi":
-                    barcodeFormat = ZXing.BarcodeFormat.MSI;
+                    f = ZXing.BarcodeFormat.MSI;
                     break;
                 case "pdf417":
-                    barcodeFormat = ZXing.BarcodeFormat.PDF_417;
+                    f = ZXing.BarcodeFormat.PDF_417;
                     break;
                 case "qrcode":
-                    barcodeFormat = ZXing.BarcodeFormat.QR_CODE;
+                    f = ZXing.BarcodeFormat.QR_CODE;
                     break;
                 default:
                     break;
             }
-            using (Bitmap barcode = Barcode.createBarcode(barcodeFormat, text, size))
+            using (Bitmap barcode = Barcode.createBarcode(f, text, size))
             {
                 this.drawImage(barcode, location, size, angle);
             }
